@@ -564,7 +564,7 @@ namespace GardeVik.Rendering {
 			Vector3.zero, Quaternion.Euler(0.0f, 0.0f, (DiagonalPixels ? -45.0f : 0.0f) + userRotation),
 			DiagonalPixels ? new Vector3(1.0f, (float)ResolutionY/(float)ResolutionX, 1.0f) : Vector3.one
 		);
-		BlitterMat.SetMatrix(RotationMatrixProp.ID, rotationMatrix);
+		if (BlitterMat != null) BlitterMat.SetMatrix(RotationMatrixProp.ID, rotationMatrix);
 
 		bool isOrthographic = AttachedCamera.orthographic;
 		// The rendering path is read as perspective because deferred shading is reported only for

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Reflection;
 using GardeVik.Rendering;
 using UnityEngine;
 using Xunit;
@@ -29,12 +31,12 @@ namespace GardeVik.Tests
 			return gameObject;
 		}
 
-		protected static PixelCamera MakePixelCamera(int resolution = 240)
+		protected static PixelCamera MakePixelCamera(PixelCameraShot defaultShot = null)
 		{
 			var gameObject = Make("Main Camera");
 			gameObject.AddComponent<Camera>().orthographic = true;
 			var pixelCamera = gameObject.AddComponent<PixelCamera>();
-			pixelCamera.Resolution   = resolution;
+			pixelCamera.DefaultShot  = defaultShot;
 			pixelCamera.WobbleRadius = 0.0f;
 			pixelCamera.BlitterMat   = new Material(new Shader("Blitter"));
 			gameObject.SetActive(true);
@@ -45,9 +47,24 @@ namespace GardeVik.Tests
 		{
 			var shot = Make("Shot").AddComponent<PixelCameraShot>();
 			shot.transform.position = position;
-			Make("Focus", shot.transform).AddComponent<CameraFocalPoint>().transform.localPosition = focalPoint;
+			var focus = Make("Focus", shot.transform).AddComponent<CameraFocalPoint>();
+			focus.transform.localPosition = focalPoint;
+			// Focal points under a shot wait, disabled, until the camera takes that shot.
+			focus.enabled = false;
 			shot.gameObject.SetActive(true);
 			return shot;
+		}
+
+		protected static CameraFocalPoint Focus(PixelCameraShot shot)
+		{
+			return shot.GetComponentsInChildren<CameraFocalPoint>()[0];
+		}
+
+		// Calls a command of the component's context menu, as the editor does.
+		protected static void ContextMenu(object target, string item)
+		{
+			target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+				.Single(m => m.GetCustomAttribute<UnityEngine.ContextMenu>()?.menuItem == item).Invoke(target, null);
 		}
 
 		protected static void Near(Vector3 expected, Vector3 actual)
