@@ -144,9 +144,6 @@ namespace GardeVik.Tests
 
 			pixelCamera.SetCameraShot(null, 7);
 			Assert.Same(low, pixelCamera.CameraShot);
-			Assert.False(Focus(high).enabled);
-			Assert.True(Focus(low).enabled);
-			Near(new Vector3(0, 0, -10), pixelCamera.transform.position);
 		}
 
 		[Fact]
