@@ -85,8 +85,6 @@ namespace UnityEngine
 		public float x, y, z, w;
 
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-		public override string ToString() => $"({x:0.###}, {y:0.###}, {z:0.###}, {w:0.###})";
 	}
 
 	public struct Quaternion
@@ -145,7 +143,6 @@ namespace UnityEngine
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => From(a.N * b.N);
 		public static Vector3 operator *(Quaternion rotation, Vector3 point) => Vector3.From(Num.Vector3.Transform(point.N, rotation.N));
-		public override string ToString() => eulerAngles.ToString();
 	}
 
 	public struct Matrix4x4
@@ -218,7 +215,6 @@ namespace UnityEngine
 		public static Color white => new Color(1, 1, 1);
 		public static Color black => new Color(0, 0, 0);
 		public static Color red => new Color(1, 0, 0);
-		public override string ToString() => $"RGBA({r:0.###}, {g:0.###}, {b:0.###}, {a:0.###})";
 	}
 
 	public struct Bounds

@@ -100,14 +100,13 @@ namespace UnityEngine
 	{
 		internal bool created;
 		public int antiAliasing;
-		public RenderTextureFormat format;
 
 		public bool IsCreated() => created;
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
 			RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
 		{
-			return new RenderTexture { width = width, height = height, format = format, antiAliasing = antiAliasing };
+			return new RenderTexture { width = width, height = height, antiAliasing = antiAliasing };
 		}
 
 		public static void ReleaseTemporary(RenderTexture temp) => temp.created = false;
