@@ -181,15 +181,21 @@ namespace GardeVik.Tests
 			return Assert.Single(SpriteHelper.Instance.GetComponentsInChildren<SpriteRenderer>());
 		}
 
-		[Fact]
-		public void ControlCursorMovesTheCursorDrawnAtItsWorldPosition()
+		static PixelCamera MakeCursorCamera(Color color)
 		{
 			var shot = MakeShot(new Vector3(0, 0, -10), Vector3.zero);
 			shot.DisplayCursor = true;
 			var pixelCamera = MakePixelCamera(shot);
 			pixelCamera.Cursor      = new Sprite("Cursor");
-			pixelCamera.CursorColor = Color.red;
-			pixelCamera.Zoom        = 2;
+			pixelCamera.CursorColor = color;
+			return pixelCamera;
+		}
+
+		[Fact]
+		public void ControlCursorMovesTheCursorDrawnAtItsWorldPosition()
+		{
+			var pixelCamera = MakeCursorCamera(Color.red);
+			pixelCamera.Zoom = 2;
 			PlayerLoop.RunFrame(0.1f);
 
 			pixelCamera.ControlCursor(new Vector2(0, 1));
@@ -234,11 +240,7 @@ namespace GardeVik.Tests
 		[Fact]
 		public void CursorFadesAfterItsTimeoutAndReturnsWhenMoved()
 		{
-			var shot = MakeShot(new Vector3(0, 0, -10), Vector3.zero);
-			shot.DisplayCursor = true;
-			var pixelCamera = MakePixelCamera(shot);
-			pixelCamera.Cursor = new Sprite("Cursor");
-			pixelCamera.CursorColor = Color.white;
+			var pixelCamera = MakeCursorCamera(Color.white);
 			pixelCamera.CursorTimeout = 1;
 			pixelCamera.CursorTimeoutFadeDuration = 2;
 
