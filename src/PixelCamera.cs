@@ -611,7 +611,7 @@ namespace GardeVik.Rendering {
 		} else {
 			Graphics.Blit(src, dest);
 		}
-		AttachedCamera.cullingMask = cullingMask;
+		if (ShouldApply) AttachedCamera.cullingMask = cullingMask;
 	}
 }
 }

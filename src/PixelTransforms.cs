@@ -11,6 +11,8 @@ namespace GardeVik.Rendering
 
 		private int[] indices;
 
+		private int indexedVertexCount;
+
 		public override bool IsDynamic
 		{
 			get
@@ -29,9 +31,8 @@ namespace GardeVik.Rendering
 
 		private void BuildIndexBuffer()
 		{
-			// Built once and then cached; changes to which Transforms are null are not reflected
-			// afterwards.
-			if (indices != null) return;
+			// Built once and then cached; rebuilt when the number of non-null Transforms changes.
+			if (indices != null && indexedVertexCount == points.Count) return;
 
 			var list = new List<int>();
 			var last = 0;
@@ -63,6 +64,7 @@ namespace GardeVik.Rendering
 			}
 
 			indices = list.ToArray();
+			indexedVertexCount = last;
 		}
 
 		public override void OnRebuildMesh()

@@ -34,10 +34,11 @@ namespace GardeVik.Rendering
 
 			for (var i = 0; i < VertexCount; i++)
 			{
-				points.Add(GetPoint(i));
+				points.Add(transform.InverseTransformPoint(GetPoint(i)));
 			}
 
-			// The points are in world space but the mesh is drawn with this object's transform.
+			// The points are taken in world space and stored relative to this object, because the
+			// mesh is drawn with this object's transform.
 			pixelMesh.SetNodesSimple(points, IsDynamic, MeshTopology, false);
 		}
 	}

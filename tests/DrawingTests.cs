@@ -82,6 +82,7 @@ namespace GardeVik.Tests
 			vine.PointB      = new GameObject("B").transform;
 			vine.PointB.position = new Vector3(2, 0, 0);
 			vine.VertexCount = 3;
+			vine.transform.position = new Vector3(5, 0, 0);
 
 			PlayerLoop.RunFrame(Frame);
 			circle.VertexCount = 8;
@@ -93,7 +94,8 @@ namespace GardeVik.Tests
 			Assert.Equal(new[] { 0, 1, 2, 0 }, BuiltMesh(points).GetIndices(0));
 			Assert.Equal(MeshTopology.Points, BuiltMesh(points).GetTopology(0));
 			Assert.Equal(new[] { 0, 1, 2 }, BuiltMesh(vine).GetIndices(0));
-			Near(new Vector3(1, -1, 0), BuiltMesh(vine).vertices[1]);
+			// The mesh is drawn with the vine's transform, so its vertices are local to it.
+			Near(new Vector3(-4, -1, 0), BuiltMesh(vine).vertices[1]);
 		}
 
 		[Fact]
@@ -119,6 +121,12 @@ namespace GardeVik.Tests
 			Assert.Equal(MeshTopology.Lines, mesh.GetTopology(0));
 			Near(new Vector3(3, 0, 0), mesh.vertices[0]);
 			Near(new Vector3(0, 5, 0), mesh.vertices[3]);
+
+			// With t1 destroyed after the first rebuild, t0 stands alone: vertices t3, t2, t0.
+			Object.Destroy(t[1].gameObject);
+			PlayerLoop.RunFrame(Frame);
+			Assert.Equal(3, mesh.vertexCount);
+			Assert.Equal(new[] { 0, 1 }, mesh.GetIndices(0));
 		}
 
 		[Fact]

@@ -107,6 +107,19 @@ namespace GardeVik.Tests
 		}
 
 		[Fact]
+		public void EditModeWithoutVisualizationPassesTheImageThroughAndKeepsTheCullingMask()
+		{
+			Application.isPlaying = false;
+			var pixelCamera = MakePixelCamera();
+			pixelCamera.VisualizeInEditMode = false;
+
+			PlayerLoop.RunFrame(Frame);
+
+			Assert.NotSame(pixelCamera.PixCam.targetTexture, Assert.Single(Graphics.blits).source);
+			Assert.Equal(-1, pixelCamera.AttachedCamera.cullingMask);
+		}
+
+		[Fact]
 		public void SwitchingShotsMovesFocalPointsAndTheCamera()
 		{
 			var first  = MakeShot(new Vector3(0, 0, -10), new Vector3(1, 0, 0));
