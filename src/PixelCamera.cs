@@ -160,7 +160,7 @@ namespace GardeVik.Rendering {
 		get {
 			// Padding is added to the texture, so the blit zooms in by the same share to hide it;
 			// e.g. 2 padding on 240 gives about 1.0083.
-			float ratio = (float)PixPadding / (float)Mathf.Max(ResolutionX, ResolutionY) + 1.0f;
+			float ratio = (float)PixPadding / Mathf.Max(ResolutionX, ResolutionY) + 1.0f;
 			if (DiagonalPixels) {
 				var cameraAspect = AttachedCamera.aspect;
 				if (cameraAspect < 1.0f) {
@@ -174,23 +174,22 @@ namespace GardeVik.Rendering {
 		get {
 			int padding = Smooth? 2 : 0;
 
-			bool useDiagonalHack = DiagonalPixels;
-			if (useDiagonalHack) {
-				int diagonal = Mathf.Max(ResolutionX, ResolutionY);
+			if (DiagonalPixels) {
+				int longest  = Mathf.Max(ResolutionX, ResolutionY);
 				int shortest = Mathf.Min(ResolutionX, ResolutionY);
 
-				var r 			 = new Vector2(diagonal, diagonal).magnitude;
-				var rDiff  		 = r - diagonal;
+				var r 			 = new Vector2(longest, longest).magnitude;
+				var rDiff  		 = r - longest;
 				// For 45-degree pixels the square texture must cover the rotated screen; this
 				// estimates the extra pixels needed.
-				var padding4096x = Mathf.Max(0.0f, shortest - rDiff) / 1.41421f;
+				var diagonalPadding = Mathf.Max(0.0f, shortest - rDiff) / 1.41421f;
 
-				return Mathf.RoundToInt(padding4096x) + padding;
+				return Mathf.RoundToInt(diagonalPadding) + padding;
 			}
 			return padding;
 		}
 	}
-	bool XY {
+	bool IsLandscape {
 		get {
 			return AttachedCamera.aspect >= 1.0f;
 		}
@@ -199,12 +198,12 @@ namespace GardeVik.Rendering {
 		get {
 			// The Resolution value sets the shorter screen axis; the longer axis is derived from
 			// the aspect ratio.
-			return XY? Resolution : (int)(Resolution / AttachedCamera.aspect);
+			return IsLandscape? Resolution : (int)(Resolution / AttachedCamera.aspect);
 		}
 	}
 	public int ResolutionX {
 		get {
-			return XY? (int)(ResolutionY*AttachedCamera.aspect) : Resolution;
+			return IsLandscape? (int)(ResolutionY*AttachedCamera.aspect) : Resolution;
 		}
 	}
 	public int PixResolutionX {
@@ -229,12 +228,12 @@ namespace GardeVik.Rendering {
 	}
 	public float UnitX {
 		get {
-			return DimensionX / (float)ResolutionX;
+			return DimensionX / ResolutionX;
 		}
 	}
 	public float UnitY {
 		get {
-			return DimensionY / (float)ResolutionY;
+			return DimensionY / ResolutionY;
 		}
 	}
 	public float PixDimensionX {
@@ -249,12 +248,12 @@ namespace GardeVik.Rendering {
 	}
 	public float PixUnitX {
 		get {
-			return PixDimensionX / (float)PixResolutionX;
+			return PixDimensionX / PixResolutionX;
 		}
 	}
 	public float PixUnitY {
 		get {
-			return PixDimensionY / (float)PixResolutionY;
+			return PixDimensionY / PixResolutionY;
 		}
 	}
 	public float OrthographicSize {
@@ -346,8 +345,8 @@ namespace GardeVik.Rendering {
 		// Scrolling restarts from the shot centre whenever a layer changes.
 		currentScrollPosition = Vector2.zero;
 		if (oldShotInSameLayer != null && Application.isPlaying) {
-			var focii = oldShotInSameLayer.GetComponentsInChildren<CameraFocalPoint>();
-			foreach (var focus in focii) {
+			var focalPoints = oldShotInSameLayer.GetComponentsInChildren<CameraFocalPoint>();
+			foreach (var focus in focalPoints) {
 				focus.enabled = false;
 			}
 		}
@@ -356,9 +355,9 @@ namespace GardeVik.Rendering {
 		// Focal points and Apply run only when the winning shot actually changes, not when a lower
 		// layer is replaced under it.
 		if (newCameraShot != null && newCameraShot != oldCameraShot) {
-			if (newCameraShot != null && Application.isPlaying) {
-				var focii = newCameraShot.GetComponentsInChildren<CameraFocalPoint>();
-				foreach (var focus in focii) {
+			if (Application.isPlaying) {
+				var focalPoints = newCameraShot.GetComponentsInChildren<CameraFocalPoint>();
+				foreach (var focus in focalPoints) {
 					focus.enabled = true;
 				}
 			}
@@ -424,7 +423,7 @@ namespace GardeVik.Rendering {
 		var positionOld = position;
 		position.x = QuantizeValue(position.x, pixUnitX);
 		position.y = QuantizeValue(position.y, pixUnitY);
-		position.z = QuantizeValue(position.z, Mathf.Max(pixUnitX, pixUnitY)*(float)QuantizePixelsZ);
+		position.z = QuantizeValue(position.z, Mathf.Max(pixUnitX, pixUnitY)*QuantizePixelsZ);
 		// The snapped-off remainder, in pixels, is sent to the blit so smooth mode can shift by a
 		// sub-pixel amount.
 		scrollFrac = Smooth? (positionOld - position) : Vector3.zero;
@@ -509,7 +508,7 @@ namespace GardeVik.Rendering {
 		PixCam.CopyFrom(AttachedCamera);
 
 		if (DiagonalPixels) {
-			var ratio = (float)pixResolutionY/(float)ResolutionY;
+			var ratio = (float)pixResolutionY/ResolutionY;
 			PixCam.orthographicSize *= ratio;
 			PixCam.fieldOfView *= ratio;
 		}
@@ -541,12 +540,12 @@ namespace GardeVik.Rendering {
 		PixCam.transform.position = this.transform.position;
 		PixCam.transform.rotation = this.transform.rotation;
 
-		var shakeSpeed = Time.timeSinceLevelLoad*ShakeSpeed;
-		var shakeRotationSpeed = Time.timeSinceLevelLoad*ShakeRotationSpeed;
+		var shakeTime = Time.timeSinceLevelLoad*ShakeSpeed;
+		var shakeRotationTime = Time.timeSinceLevelLoad*ShakeRotationSpeed;
 		var shakeSample = new Vector3(
-			Mathf.PerlinNoise(shakeSpeed, 0.0f),
-			Mathf.PerlinNoise(0.0f, shakeSpeed),
-			Mathf.PerlinNoise(-shakeRotationSpeed, 0.0f)
+			Mathf.PerlinNoise(shakeTime, 0.0f),
+			Mathf.PerlinNoise(0.0f, shakeTime),
+			Mathf.PerlinNoise(-shakeRotationTime, 0.0f)
 		);
 		if (Shake > 0.0f) {
 			var shakeOffset = new Vector2(
@@ -562,7 +561,7 @@ namespace GardeVik.Rendering {
 		var userRotation = (shakeSample.z*2.0f - 1.0f) * ShakeRotation * Shake + Rotation;
 		var rotationMatrix = Matrix4x4.TRS(
 			Vector3.zero, Quaternion.Euler(0.0f, 0.0f, (DiagonalPixels ? -45.0f : 0.0f) + userRotation),
-			DiagonalPixels ? new Vector3(1.0f, (float)ResolutionY/(float)ResolutionX, 1.0f) : Vector3.one
+			DiagonalPixels ? new Vector3(1.0f, (float)ResolutionY/ResolutionX, 1.0f) : Vector3.one
 		);
 		if (BlitterMat != null) BlitterMat.SetMatrix(RotationMatrixProp.ID, rotationMatrix);
 
