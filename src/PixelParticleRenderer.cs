@@ -51,11 +51,11 @@ public class PixelParticleRenderer : MonoBehaviour {
 		pixelMesh.BeginNodes(true);
 
 		int particleCount = attachedParticleSystem.GetParticles(particleBuffer);
-		bool isFull 	  = (particleCount < attachedParticleSystem.maxParticles);
+		bool hasFreeSlot = (particleCount < attachedParticleSystem.maxParticles);
 		// With trails each particle makes two vertices (tail, head) forming one line. When the
 		// buffer is not full one extra transparent vertex at the origin is appended, e.g. 3
 		// particles with trails of max 10 gives count 7.
-		int count 		  = particleCount*trailsFactor + (isFull? 1 : 0);
+		int count 		  = particleCount*trailsFactor + (hasFreeSlot? 1 : 0);
 		int degenerateSrc = count - 1;
 
 		for (int i = 0; i < vertexBufferSize; ++i) {
@@ -95,7 +95,7 @@ public class PixelParticleRenderer : MonoBehaviour {
 				colors.Add(color);
 			}
 		}
-		if (isFull) {
+		if (hasFreeSlot) {
 			vertices.Add(Vector3.zero);
 			colors.Add(new Color(0.0f, 0.0f, 0.0f, 0.0f));
 		}
