@@ -29,24 +29,24 @@ namespace GardeVik.Rendering
 			
 			if (QuantizePosition == true)
 			{
-				var tempCamera = Camera.current;
+				var currentCamera = Camera.current;
 
-				if (tempCamera != null)
+				if (currentCamera != null)
 				{
-					var tempParent = transform.parent;
+					var parent = transform.parent;
 					// The parent's position is snapped rather than this object's own, so the
 					// result does not feed back into itself across frames.
-					var tempPoint  = tempParent != null ? tempParent.position : transform.position;
-					var tempLocal  = tempCamera.transform.InverseTransformPoint(tempPoint);
-					var pixMinX    = tempCamera.PixelPhysicalSizeX();
-					var pixMinY    = tempCamera.PixelPhysicalSizeY();
+					var point      = parent != null ? parent.position : transform.position;
+					var localPoint = currentCamera.transform.InverseTransformPoint(point);
+					var pixelSizeX = currentCamera.PixelPhysicalSizeX();
+					var pixelSizeY = currentCamera.PixelPhysicalSizeY();
 
 					// Snaps the camera-space position to the size of one screen pixel so the
 					// object moves whole pixels at a time.
-					tempLocal.x = Mathf.Floor(tempLocal.x / pixMinX) * pixMinX;
-					tempLocal.y = Mathf.Floor(tempLocal.y / pixMinY) * pixMinY;
+					localPoint.x = Mathf.Floor(localPoint.x / pixelSizeX) * pixelSizeX;
+					localPoint.y = Mathf.Floor(localPoint.y / pixelSizeY) * pixelSizeY;
 
-					transform.position = tempCamera.transform.TransformPoint(tempLocal);
+					transform.position = currentCamera.transform.TransformPoint(localPoint);
 				}
 			}
 		}
