@@ -52,11 +52,9 @@ namespace GardeVik.Rendering
 
 			// The quad is placed at the segment midpoint; the shader gets the real endpoints
 			// through the property block and shapes the line from them.
-			var poi = (from + to) / 2.0f;
+			var midpoint = (from + to) / 2.0f;
 			var dir = to - from;
-			var mat = Matrix4x4.identity;
-
-			mat = Matrix4x4.TRS(poi, Quaternion.identity, Vector3.one);
+			var mat = Matrix4x4.TRS(midpoint, Quaternion.identity, Vector3.one);
 
 			// Bounds cover the segment's extent so the draw is culled as a whole line rather than
 			// as a unit quad; a segment along one axis gives a flat box.

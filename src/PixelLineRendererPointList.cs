@@ -13,7 +13,7 @@ namespace GardeVik.Rendering
 			get
 			{
 				// The longer of the two arrays decides the count; a null array counts as empty.
-				return Mathf.Max(Transforms != null ? Transforms.Length : default(int), Points != null ? Points.Length : default(int));
+				return Mathf.Max(Transforms != null ? Transforms.Length : 0, Points != null ? Points.Length : 0);
 			}
 		}
 

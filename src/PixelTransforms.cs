@@ -53,7 +53,7 @@ namespace GardeVik.Rendering
 				{
 					// A pair is added only when two adjacent entries are both non-null, so a null
 					// entry breaks the chain.
-					if (hasValid == true && lastHasValid == true)
+					if (lastHasValid == true)
 					{
 						list.Add(last - 1);
 						list.Add(last);

@@ -87,9 +87,7 @@ namespace GardeVik.Rendering
 				spriteRenderers.Add(spriteRenderer);
 			}
 
-			var finalRenderer = spriteRenderers[currentIndex];
-
-			return finalRenderer;
+			return spriteRenderers[currentIndex];
 		}
 
 		public static void DrawSprite(Sprite sprite, Vector3 position)
